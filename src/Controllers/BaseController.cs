@@ -1,0 +1,71 @@
+using System;
+using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Claims;
+using System.Threading;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using System.Web.Http.Controllers;
+using Microsoft.IdentityModel.Protocols;
+using Microsoft.IdentityModel.Protocols.OpenIdConnect;
+using Microsoft.IdentityModel.Tokens;
+
+namespace CloudJourneyApi.Controllers
+{
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
+    public class BaseController : ApiController
+    {
+        string userToken = "";
+        string tenatId = "";
+
+        public string ValidateToken(HttpControllerContext controllerContext)
+        {
+            userToken = controllerContext.Request.Headers.Authorization?.ToString().Replace("Bearer ", "");
+            var tenatIdHeader = controllerContext.Request.Headers.FirstOrDefault(x=> x.Key == "App-ID");
+            if(tenatIdHeader.Value != null)
+            {
+                tenatId = tenatIdHeader.Value.FirstOrDefault();
+            }
+            string stsDiscoveryEndpoint = $"https://login.microsoftonline.com/{tenatId}/";
+            try
+            {
+                ConfigurationManager<OpenIdConnectConfiguration> configManager = new ConfigurationManager<OpenIdConnectConfiguration>($"{stsDiscoveryEndpoint}.well-known/openid-configuration", new OpenIdConnectConfigurationRetriever());
+                OpenIdConnectConfiguration config =  configManager.GetConfigurationAsync(CancellationToken.None).Result;
+                TokenValidationParameters validationParameters = new TokenValidationParameters
+                {
+                    ValidIssuer = stsDiscoveryEndpoint,
+                    IssuerSigningKeys = config.JsonWebKeySet.Keys,
+                    ValidateAudience = false,
+                    ValidateIssuer = false,
+                };
+                System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler handler = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler();
+                SecurityToken validatedToken;
+                handler.ValidateToken(userToken, validationParameters, out validatedToken);
+                var tokenInfo = validatedToken as JwtSecurityToken;
+                string email = "";
+
+                if (tokenInfo != null && tokenInfo.Claims != null)
+                {
+                    var emailClaim = tokenInfo.Claims.FirstOrDefault(x=> x.Type == "email");
+                    var expirationClaim = tokenInfo.Claims.FirstOrDefault(x=> x.Type == "exp");
+                    var ipaddrClaim = tokenInfo.Claims.FirstOrDefault(x=> x.Type == "ipaddr");
+                    var tidClaim = tokenInfo.Claims.FirstOrDefault(x=> x.Type == "tid");
+                    if(emailClaim == null || tidClaim == null || tidClaim.Value.ToString() != tenatId || tokenInfo.ValidTo < DateTime.UtcNow)
+                    {
+                        return null;
+                    }
+                    email = emailClaim.Value.ToString();
+                    return email;
+                }
+                return null;
+            }
+            catch 
+            {
+                return null;
+            }
+
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace CloudJourneyApi.Data
+{
+    public class CloudJourney_Charges
+    {
+        public CloudJourney_Charges()
+        {
+            this.CloudJourney_Result = new HashSet<CloudJourney_Result>();
+        }
+
+        public System.Guid Id { get; set; }
+        public string Name { get; set; }
+        public int Order { get; set; }
+        public Nullable<int> Go { get; set; }
+
+        public virtual ICollection<CloudJourney_Result> CloudJourney_Result { get; set; }
+    }
+}
