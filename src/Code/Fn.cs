@@ -20,14 +20,14 @@ namespace CloudJourneyApi.Code
                 return null;
             }
             string jwt = controllerContext.Request.Headers.Authorization.ToString().Replace("Bearer ", "");
-            var appId = controllerContext.Request.Headers.FirstOrDefault(x => x.Key == "App-ID");
+            var appId = controllerContext.Request.Headers.FirstOrDefault(x => string.Equals(x.Key, "App-ID", StringComparison.OrdinalIgnoreCase));
 
             if (appId.Value != null)
             {
                 email = appId.Value.FirstOrDefault();
             }
 
-            string issuer = string.Format("https://login.microsoftonline.com/{0}/", email);
+            string issuer = string.Format("https://{0}/{1}/", System.Configuration.ConfigurationManager.AppSettings["SignInHost"], email);
 
             // Configura the preparation of the sign-in keys (the public key used to verify the token)
             try

@@ -188,6 +188,7 @@ namespace CloudJourneyApi.Controllers
             return Ok(response);
         }
 
+        [NonAction]
         public ResponseOperation BulkUpdateCharges(List<CloudJourney_Charges> updateItems)
         {
             ResponseOperation response = new ResponseOperation();

@@ -1,0 +1,28 @@
+using static CloudJourneyApi.Tests.Api;
+
+namespace CloudJourneyApi.Tests;
+
+public class ResultTests
+{
+    [Fact]
+    public void PostInsertsNewResultsUpdatesExistingOnesAndTheCharges()
+    {
+        string name = Unique("Carga");
+        string charge = (string)Call(HttpMethod.Post, "charges", new { Name = name, Order = 1 })["Values"]["Id"];
+        string criterion = (string)Call(HttpMethod.Post, "criteria", new { Name = Unique("Criterio"), Weight = 1, TypeAnalysis = 1, Order = 1 })["Values"]["Id"];
+        var first = Call(HttpMethod.Post, "result", new { Results = new[] { new { IdCharges = charge, IdCriteria = criterion, Value = 2 } } });
+        string result = (string)first["Values"]["createItems"][0]["Id"];
+        Assert.Equal(2, (int)Find("result", result)["Value"]);
+
+        var second = Call(HttpMethod.Post, "result", new
+        {
+            Results = new[] { new { Id = result, IdCharges = charge, IdCriteria = criterion, Value = 5 } },
+            Charges = new[] { new { Id = charge, Name = name, Order = 1, Go = 5 } },
+        });
+        Assert.Empty(second["Values"]["createItems"].AsArray());
+        Assert.Single(second["Values"]["updateItems"].AsArray());
+        Assert.True((bool)second["Values"]["responseCharges"]["Exito"]);
+        Assert.Equal(5, (int)Find("result", result)["Value"]);
+        Assert.Equal(5, (int)Find("charges", charge)["Go"]);
+    }
+}
