@@ -51,7 +51,6 @@ namespace CloudJourneyApi.Stubs
             "<ProviderManifest Namespace=\"Npgsql\" xmlns=\"http://schemas.microsoft.com/ado/2006/04/edm/providermanifest\"><Types>" +
             "<Type Name=\"uuid\" PrimitiveTypeKind=\"Guid\" />" +
             "<Type Name=\"int4\" PrimitiveTypeKind=\"Int32\" />" +
-            "<Type Name=\"bool\" PrimitiveTypeKind=\"Boolean\" />" +
             "<Type Name=\"numeric\" PrimitiveTypeKind=\"Decimal\"><FacetDescriptions>" +
             "<Precision Minimum=\"1\" Maximum=\"1000\" DefaultValue=\"18\" Constant=\"false\" />" +
             "<Scale Minimum=\"0\" Maximum=\"1000\" DefaultValue=\"2\" Constant=\"false\" /></FacetDescriptions></Type>" +
