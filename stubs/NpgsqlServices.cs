@@ -36,10 +36,7 @@ namespace CloudJourneyApi.Stubs
             command.CommandText = new SqlGenerator(command).Generate(commandTree);
             foreach (KeyValuePair<string, TypeUsage> parameter in commandTree.Parameters)
             {
-                DbParameter p = command.CreateParameter();
-                p.ParameterName = parameter.Key;
-                p.DbType = SqlGenerator.DbTypeOf(parameter.Value);
-                command.Parameters.Add(p);
+                SqlGenerator.AddParameter(command, parameter.Key, parameter.Value, null);
             }
             return CreateCommandDefinition(command);
         }
@@ -116,9 +113,14 @@ namespace CloudJourneyApi.Stubs
             this.command = command;
         }
 
-        public static DbType DbTypeOf(TypeUsage type)
+        public static string AddParameter(DbCommand command, string name, TypeUsage type, object value)
         {
-            return (DbType)Enum.Parse(typeof(DbType), ((PrimitiveType)type.EdmType).PrimitiveTypeKind.ToString());
+            DbParameter p = command.CreateParameter();
+            p.ParameterName = name;
+            p.DbType = (DbType)Enum.Parse(typeof(DbType), ((PrimitiveType)type.EdmType).PrimitiveTypeKind.ToString());
+            p.Value = value;
+            command.Parameters.Add(p);
+            return "@" + name;
         }
 
         public string Generate(DbCommandTree tree)
@@ -132,14 +134,14 @@ namespace CloudJourneyApi.Stubs
             {
                 var clauses = ((DbInsertCommandTree)tree).SetClauses.Cast<DbSetClause>().ToList();
                 return string.Format("INSERT INTO {0} ({1}) VALUES ({2})", target,
-                    string.Join(", ", clauses.Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name))),
+                    string.Join(", ", clauses.Select(c => Column(c))),
                     string.Join(", ", clauses.Select(c => Scalar(c.Value))));
             }
             if (tree is DbUpdateCommandTree)
             {
                 var update = (DbUpdateCommandTree)tree;
                 return string.Format("UPDATE {0} AS {1} SET {2} WHERE {3}", target, alias,
-                    string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name) + " = " + Scalar(c.Value))),
+                    string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(c => Column(c) + " = " + Scalar(c.Value))),
                     Scalar(update.Predicate));
             }
             return string.Format("DELETE FROM {0} AS {1} WHERE {2}", target, alias, Scalar(((DbDeleteCommandTree)tree).Predicate));
@@ -193,12 +195,7 @@ namespace CloudJourneyApi.Stubs
                 case DbExpressionKind.ParameterReference:
                     return "@" + ((DbParameterReferenceExpression)e).ParameterName;
                 case DbExpressionKind.Constant:
-                    DbParameter p = command.CreateParameter();
-                    p.ParameterName = "c" + command.Parameters.Count;
-                    p.DbType = DbTypeOf(e.ResultType);
-                    p.Value = ((DbConstantExpression)e).Value;
-                    command.Parameters.Add(p);
-                    return "@" + p.ParameterName;
+                    return AddParameter(command, "c" + command.Parameters.Count, e.ResultType, ((DbConstantExpression)e).Value);
                 case DbExpressionKind.Null:
                     return "NULL";
                 case DbExpressionKind.Not:
@@ -217,6 +214,11 @@ namespace CloudJourneyApi.Stubs
                     var binary = (DbBinaryExpression)e;
                     return "(" + Scalar(binary.Left) + " " + op + " " + Scalar(binary.Right) + ")";
             }
+        }
+
+        private static string Column(DbSetClause clause)
+        {
+            return Quote(((DbPropertyExpression)clause.Property).Property.Name);
         }
 
         private static string Table(DbExpression scan)
