@@ -36,6 +36,10 @@ public static class Api
         return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
     }
 
+    // Posts a new item and returns the Id that the service gave it.
+    public static string Create(string controller, object entity) =>
+        (string)Call(HttpMethod.Post, controller, entity)["Values"]["Id"];
+
     public static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N");
 
     public static JsonArray List(string controller) => Call(HttpMethod.Get, controller)["Values"].AsArray();

@@ -28,7 +28,7 @@ public class ChargesTests
     [Fact]
     public void PutUpdatesAKnownIdAndRefusesAnUnknownOne()
     {
-        string id = (string)Call(HttpMethod.Post, "charges", new { Name = Unique("Carga"), Order = 1 })["Values"]["Id"];
+        string id = Create("charges", new { Name = Unique("Carga"), Order = 1 });
         string name = Unique("Carga");
         Assert.True((bool)Call(HttpMethod.Put, "charges", new { Id = id, Name = name, Order = 2, Go = 1 })["Exito"]);
         var stored = Find("charges", id);
@@ -42,8 +42,8 @@ public class ChargesTests
     [Fact]
     public void DeleteRemovesTheChargeAndItsResults()
     {
-        string charge = (string)Call(HttpMethod.Post, "charges", new { Name = Unique("Carga"), Order = 1 })["Values"]["Id"];
-        string criterion = (string)Call(HttpMethod.Post, "criteria", new { Name = Unique("Criterio"), Weight = 1, TypeAnalysis = 1, Order = 1 })["Values"]["Id"];
+        string charge = Create("charges", new { Name = Unique("Carga"), Order = 1 });
+        string criterion = Create("criteria", new { Name = Unique("Criterio"), Weight = 1, TypeAnalysis = 1, Order = 1 });
         var posted = Call(HttpMethod.Post, "result", new { Results = new[] { new { IdCharges = charge, IdCriteria = criterion, Value = 4 } } });
         string result = (string)posted["Values"]["createItems"][0]["Id"];
 

@@ -8,8 +8,8 @@ public class ResultTests
     public void PostInsertsNewResultsUpdatesExistingOnesAndTheCharges()
     {
         string name = Unique("Carga");
-        string charge = (string)Call(HttpMethod.Post, "charges", new { Name = name, Order = 1 })["Values"]["Id"];
-        string criterion = (string)Call(HttpMethod.Post, "criteria", new { Name = Unique("Criterio"), Weight = 1, TypeAnalysis = 1, Order = 1 })["Values"]["Id"];
+        string charge = Create("charges", new { Name = name, Order = 1 });
+        string criterion = Create("criteria", new { Name = Unique("Criterio"), Weight = 1, TypeAnalysis = 1, Order = 1 });
         var first = Call(HttpMethod.Post, "result", new { Results = new[] { new { IdCharges = charge, IdCriteria = criterion, Value = 2 } } });
         string result = (string)first["Values"]["createItems"][0]["Id"];
         Assert.Equal(2, (int)Find("result", result)["Value"]);
