@@ -86,7 +86,7 @@ CONF
   done
   [ "$code" = 401 ] || { echo "the service did not start: see $RUN" >&2; exit 1; }
   echo "CloudJourneyApi: http://127.0.0.1:$PORT/api/cloud/{charges|criteria|result}"
-  echo "sign-in stand-in: https://localhost:$SIGNIN_PORT/{tenant}/token?email=..."
+  echo "sign-in stand-in: https://localhost:$SIGNIN_PORT/{tenant}/token?audience=...&email=..."
 }
 
 case "${1:-}" in

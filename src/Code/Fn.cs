@@ -27,7 +27,7 @@ namespace CloudJourneyApi.Code
                 email = appId.Value.FirstOrDefault();
             }
 
-            string issuer = string.Format("https://{0}/{1}/", System.Configuration.ConfigurationManager.AppSettings["SignInHost"], email);
+            string issuer = string.Format("https://{0}/{1}/", System.Configuration.ConfigurationManager.AppSettings["SignInHost"], System.Configuration.ConfigurationManager.AppSettings["SignInTenant"]);
 
             // Configura the preparation of the sign-in keys (the public key used to verify the token)
             try
@@ -40,13 +40,14 @@ namespace CloudJourneyApi.Code
                 TokenValidationParameters validationParameters =
                 new TokenValidationParameters
                 {
-                    // Sets the expected issuer for the jwt
-                    ValidIssuer = issuer,
+                    // Sets the expected issuer for the jwt, as the tenant's metadata names it
+                    ValidIssuer = config.Issuer,
                     // Pulls the public key from the OpenID Connect metadata document stored
                     // at the stsDiscoveryEndpoint
                     IssuerSigningKeys = config.JsonWebKeySet.Keys,
-                    ValidateAudience=false,
-                    ValidateIssuer=false
+                    ValidAudience = System.Configuration.ConfigurationManager.AppSettings["SignInAudience"],
+                    ValidateAudience=true,
+                    ValidateIssuer=true
                 };
 
                 var tokenHandler = new JwtSecurityTokenHandler();
@@ -62,7 +63,7 @@ namespace CloudJourneyApi.Code
                     var iPadr = jToken.Claims.FirstOrDefault(x => x.Type == "ipaddr");
                     var tenantId = jToken.Claims.FirstOrDefault(x => x.Type == "tid");
 
-                    if (userEmail == null || tenantId == null || tenantId.Value.ToString() != email || jToken.ValidTo < DateTime.Now)
+                    if (userEmail == null || tenantId == null || tenantId.Value.ToString() != email || jToken.ValidTo < DateTime.UtcNow)
                     {
                         return null;
                     }

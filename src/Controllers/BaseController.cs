@@ -28,17 +28,18 @@ namespace CloudJourneyApi.Controllers
             {
                 tenatId = tenatIdHeader.Value.FirstOrDefault();
             }
-            string stsDiscoveryEndpoint = $"https://login.microsoftonline.com/{tenatId}/";
+            string stsDiscoveryEndpoint = $"https://login.microsoftonline.com/{System.Configuration.ConfigurationManager.AppSettings["SignInTenant"]}/";
             try
             {
                 ConfigurationManager<OpenIdConnectConfiguration> configManager = new ConfigurationManager<OpenIdConnectConfiguration>($"{stsDiscoveryEndpoint}.well-known/openid-configuration", new OpenIdConnectConfigurationRetriever());
                 OpenIdConnectConfiguration config =  configManager.GetConfigurationAsync(CancellationToken.None).Result;
                 TokenValidationParameters validationParameters = new TokenValidationParameters
                 {
-                    ValidIssuer = stsDiscoveryEndpoint,
+                    ValidIssuer = config.Issuer,
                     IssuerSigningKeys = config.JsonWebKeySet.Keys,
-                    ValidateAudience = false,
-                    ValidateIssuer = false,
+                    ValidAudience = System.Configuration.ConfigurationManager.AppSettings["SignInAudience"],
+                    ValidateAudience = true,
+                    ValidateIssuer = true,
                 };
                 System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler handler = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler();
                 SecurityToken validatedToken;

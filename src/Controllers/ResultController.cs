@@ -86,6 +86,7 @@ namespace CloudJourneyApi.Controllers
             return Ok(response);
         }
 
+        [NonAction]
         public ResponseOperation deleteResultByCharges(Guid idCharges)
         {
             ResponseOperation response = new ResponseOperation();

@@ -58,6 +58,8 @@ namespace CloudJourneyApi.Data
         public bool Update(T entity)
         {
             var current_entity = dbContext.Set<T>().Find(((dynamic)entity).Id);
+            if (current_entity == null)
+                return false;
             dbContext.Entry(current_entity).CurrentValues.SetValues(entity);
             return dbContext.SaveChanges() > 0;
         }
@@ -124,7 +126,7 @@ namespace CloudJourneyApi.Data
         /// <summary>
         /// Returns a list of all entities.
         /// </summary>
-        public List<T> FindAll(Expression<Func<T, T>> orderBy)
+        public List<T> FindAll<TKey>(Expression<Func<T, TKey>> orderBy)
         {
             if (orderBy == null)
                 return EntitySet.ToList();

@@ -9,19 +9,20 @@ namespace CloudJourneyApi.Tests;
 public static class Api
 {
     public const string Service = "http://127.0.0.1:8181/api/cloud/";
-    public const string Tenant = "cloudjourney-tests";
+    public const string Tenant = "cloudjourney";
+    public const string Audience = "api://cloudjourney";
     private static readonly HttpClient Client = new HttpClient();
 
-    public static string Token(string tenant = Tenant) =>
-        Client.GetStringAsync($"https://localhost:8443/{tenant}/token?email=tests@cloudjourney.test").Result;
+    public static string Token(string tenant = Tenant, string audience = Audience) =>
+        Client.GetStringAsync($"https://localhost:8443/{tenant}/token?audience={audience}&email=tests@cloudjourney.test").Result;
 
-    public static HttpResponseMessage Send(HttpMethod method, string path, object body = null, string token = null)
+    public static HttpResponseMessage Send(HttpMethod method, string path, object body = null, string token = null, string appId = Tenant)
     {
         var request = new HttpRequestMessage(method, Service + path);
         if (token != null)
         {
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            request.Headers.Add("App-ID", Tenant);
+            request.Headers.Add("App-ID", appId);
         }
         if (body != null)
             request.Content = JsonContent.Create(body);

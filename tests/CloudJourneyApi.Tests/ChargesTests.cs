@@ -1,3 +1,4 @@
+using System.Net;
 using static CloudJourneyApi.Tests.Api;
 
 namespace CloudJourneyApi.Tests;
@@ -46,6 +47,9 @@ public class ChargesTests
         string criterion = Create("criteria", new { Name = Unique("Criterio"), Weight = 1, TypeAnalysis = 1, Order = 1 });
         var posted = Call(HttpMethod.Post, "result", new { Results = new[] { new { IdCharges = charge, IdCriteria = criterion, Value = 4 } } });
         string result = (string)posted["Values"]["createItems"][0]["Id"];
+
+        Assert.NotEqual(HttpStatusCode.OK, Send(HttpMethod.Delete, "result?idCharges=" + charge).StatusCode);
+        Assert.NotNull(Find("result", result));
 
         var deleted = Call(HttpMethod.Delete, "charges/" + charge);
         Assert.Equal("Carga eliminada correctamente", (string)deleted["Message"]);

@@ -24,10 +24,12 @@ public class GateTests
     }
 
     [Fact]
-    public void OnlyATokenOfTheAppIdTenantPassesTheGate()
+    public void OnlyATokenOfTheServiceTenantAndAudiencePassesTheGate()
     {
         Assert.NotEqual(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "criteria", token: Token()).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "criteria", token: Token("another-tenant")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "criteria", token: Token("another-tenant"), appId: "another-tenant").StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "criteria", token: Token(audience: "api://another-app")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "criteria").StatusCode);
     }
 }
