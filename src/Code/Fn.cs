@@ -14,7 +14,7 @@ namespace CloudJourneyApi.Code
     {
         public static string ValidateToken(HttpControllerContext controllerContext)
         {
-            string email = "";
+            string appIdTenant = "";
             if (controllerContext.Request.Headers.Authorization == null)
             {
                 return null;
@@ -24,12 +24,12 @@ namespace CloudJourneyApi.Code
 
             if (appId.Value != null)
             {
-                email = appId.Value.FirstOrDefault();
+                appIdTenant = appId.Value.FirstOrDefault();
             }
 
             string issuer = string.Format("https://{0}/{1}/", System.Configuration.ConfigurationManager.AppSettings["SignInHost"], System.Configuration.ConfigurationManager.AppSettings["SignInTenant"]);
 
-            // Configura the preparation of the sign-in keys (the public key used to verify the token)
+            // Configure the preparation of the sign-in keys (the public key used to verify the token)
             try
             {
                 // Get tenant information that's used to validate incoming jwt tokens
@@ -63,14 +63,13 @@ namespace CloudJourneyApi.Code
                     var iPadr = jToken.Claims.FirstOrDefault(x => x.Type == "ipaddr");
                     var tenantId = jToken.Claims.FirstOrDefault(x => x.Type == "tid");
 
-                    if (userEmail == null || tenantId == null || tenantId.Value.ToString() != email || jToken.ValidTo < DateTime.UtcNow)
+                    if (userEmail == null || tenantId == null || tenantId.Value != appIdTenant || jToken.ValidTo < DateTime.UtcNow)
                     {
                         return null;
                     }
                     else
                     {
-                        email = userEmail.Value.ToString();
-                        return email;
+                        return userEmail.Value;
                     }
                 }
                 else

@@ -18,15 +18,15 @@ namespace CloudJourneyApi.Controllers
     public class BaseController : ApiController
     {
         string userToken = "";
-        string tenatId = "";
+        string tenantId = "";
 
         public string ValidateToken(HttpControllerContext controllerContext)
         {
             userToken = controllerContext.Request.Headers.Authorization?.ToString().Replace("Bearer ", "");
-            var tenatIdHeader = controllerContext.Request.Headers.FirstOrDefault(x=> x.Key == "App-ID");
-            if(tenatIdHeader.Value != null)
+            var tenantIdHeader = controllerContext.Request.Headers.FirstOrDefault(x=> x.Key == "App-ID");
+            if(tenantIdHeader.Value != null)
             {
-                tenatId = tenatIdHeader.Value.FirstOrDefault();
+                tenantId = tenantIdHeader.Value.FirstOrDefault();
             }
             string stsDiscoveryEndpoint = $"https://login.microsoftonline.com/{System.Configuration.ConfigurationManager.AppSettings["SignInTenant"]}/";
             try
@@ -41,11 +41,10 @@ namespace CloudJourneyApi.Controllers
                     ValidateAudience = true,
                     ValidateIssuer = true,
                 };
-                System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler handler = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler();
+                JwtSecurityTokenHandler handler = new JwtSecurityTokenHandler();
                 SecurityToken validatedToken;
                 handler.ValidateToken(userToken, validationParameters, out validatedToken);
                 var tokenInfo = validatedToken as JwtSecurityToken;
-                string email = "";
 
                 if (tokenInfo != null && tokenInfo.Claims != null)
                 {
@@ -53,12 +52,11 @@ namespace CloudJourneyApi.Controllers
                     var expirationClaim = tokenInfo.Claims.FirstOrDefault(x=> x.Type == "exp");
                     var ipaddrClaim = tokenInfo.Claims.FirstOrDefault(x=> x.Type == "ipaddr");
                     var tidClaim = tokenInfo.Claims.FirstOrDefault(x=> x.Type == "tid");
-                    if(emailClaim == null || tidClaim == null || tidClaim.Value.ToString() != tenatId || tokenInfo.ValidTo < DateTime.UtcNow)
+                    if(emailClaim == null || tidClaim == null || tidClaim.Value != tenantId || tokenInfo.ValidTo < DateTime.UtcNow)
                     {
                         return null;
                     }
-                    email = emailClaim.Value.ToString();
-                    return email;
+                    return emailClaim.Value;
                 }
                 return null;
             }
