@@ -48,7 +48,7 @@ namespace CloudJourneyApi.Data
         public List<T> BulkInsert(List<T> collection)
         {
             EntitySet.AddRange(collection);
-            int response = dbContext.SaveChanges();
+            dbContext.SaveChanges();
             return collection;
         }
 
